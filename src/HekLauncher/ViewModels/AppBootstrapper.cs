@@ -41,5 +41,6 @@ public class AppBootstrapper : ReactiveObject, IScreen
 		// consulted for it.
 		dependencyResolver.Register<MainViewModel>(() => new MainViewModel(hostScreen: locator.GetService<IScreen>()));
 		dependencyResolver.Register<IViewFor<MainViewModel>>(() => new MainView());
+		dependencyResolver.Register<IViewFor<GateFinderViewModel>>(() => new GateFinderView());
 	}
 }

@@ -4,14 +4,14 @@ using System.Reactive.Linq;
 using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Splat;
 using Vanara.PInvoke;
 using static Vanara.PInvoke.DnsApi;
 
 namespace HekLauncher.ViewModels
 {
-	public class GateFinderViewModel : ReactiveObject, IActivatableViewModel, IEnableLogger
+	public partial class GateFinderViewModel : ReactiveObject, IActivatableViewModel, IEnableLogger
 	{
 		private readonly ReadOnlyObservableCollection<FoundGate> _items;
 
@@ -31,7 +31,7 @@ namespace HekLauncher.ViewModels
 		/// <summary>
 		/// Gets or sets the selected item.
 		/// </summary>
-		[Reactive] public FoundGate? SelectedItem { get; set; }
+		[Reactive] public partial FoundGate? SelectedItem { get; set; }
 
 		/// <summary>
 		/// Keyed by IP address, so a controller announced twice replaces its entry instead of

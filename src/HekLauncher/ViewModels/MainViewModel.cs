@@ -6,13 +6,13 @@ using System.Reactive.Linq;
 using System.Windows;
 using Microsoft.Win32;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Renci.SshNet;
 using Splat;
 
 namespace HekLauncher.ViewModels;
 
-public class MainViewModel : ReactiveObject, IRoutableViewModel, IEnableLogger, IActivatableViewModel
+public partial class MainViewModel : ReactiveObject, IRoutableViewModel, IEnableLogger, IActivatableViewModel
 {
 	public ViewModelActivator Activator { get; }
 
@@ -57,10 +57,10 @@ public class MainViewModel : ReactiveObject, IRoutableViewModel, IEnableLogger, 
 	public ReactiveCommand<Unit, Unit> SelectFileCommand { get; private set; }
 	public ReactiveCommand<Unit, Unit> UpdateCommand { get; private set; }
 
-	[Reactive] public string Username { get; set; }
-	[Reactive] public string Password { get; set; }
+	[Reactive] public partial string Username { get; set; }
+	[Reactive] public partial string Password { get; set; }
 
-	[Reactive] public FileInfo? SelectedFile { get; set; }
+	[Reactive] public partial FileInfo? SelectedFile { get; set; }
 
 	private void SelectFile()
 	{

@@ -12,6 +12,10 @@ internal static class ObservableGeneratorExtensions
     }
 }
 
+internal struct NullEvents
+{
+}
+
 /// <summary>
 /// Only takes effect when applied at assembly level; the shown code just stores the given type.
 /// </summary>
