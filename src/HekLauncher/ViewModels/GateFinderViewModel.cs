@@ -79,10 +79,17 @@ namespace HekLauncher.ViewModels
 			// Results arrive on NotifyBrowseResult; the scan simply waits a fixed 5 seconds and
 			// then cancels, so gates answering later are missed.
 			var result = DnsApi.DnsServiceBrowse(ref request, out var cancelHandle);
+			if (result != Win32Error.DNS_REQUEST_PENDING)
+			{
+				System.Windows.MessageBox.Show(result.ToString(), "Whoops", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+				return;
+			}
 			await Task.Delay(TimeSpan.FromSeconds(5));
 
 			// Don't really need to analyze this since we won't get any more calls to NotifyBrowseResult
 			_ = DnsApi.DnsServiceBrowseCancel(ref cancelHandle);
+			// Windows calls the callback until the browse is cancelled, so it must not be collected before.
+			GC.KeepAlive(request.Callback.pBrowseCallback);
 		}
 
 		/// <summary>
@@ -91,7 +98,7 @@ namespace HekLauncher.ViewModels
 		/// </summary>
 		private void NotifyBrowseResult(Win32Error Status, nint pQueryContext, nint pDnsRecord)
 		{
-			SafeDnsRecordList list = new(pDnsRecord, ownsHandle: true);
+			using SafeDnsRecordList list = new(pDnsRecord, ownsHandle: true);
 			foreach (var record in list)
 			{
 				// Only A records are used, so a gate reachable only over IPv6 never appears.

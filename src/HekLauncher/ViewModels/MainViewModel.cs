@@ -137,7 +137,8 @@ public partial class MainViewModel : ReactiveObject, IRoutableViewModel, IEnable
 							this.Log().Info("Copying {0} to {1}", entry.FullName, directory);
 							// UploadFile overwrites existing files, so repeating an update
 							// replaces the previous version.
-							sftpClient.UploadFile(entry.Open(), directory);
+							using var entryStream = entry.Open();
+							sftpClient.UploadFile(entryStream, directory);
 						}
 					}
 				}
@@ -150,7 +151,9 @@ public partial class MainViewModel : ReactiveObject, IRoutableViewModel, IEnable
 				this.Log().Info("Restarting AutomaticHekControl.service");
 				// Runs as a systemd user unit of the signed-in account, after all files are
 				// uploaded.
-				sshClient.CreateCommand("systemctl --user restart AutomaticHekControl.service").Execute();
+				var restartCommand = sshClient.CreateCommand("systemctl --user restart AutomaticHekControl.service");
+				restartCommand.Execute();
+				if (restartCommand.ExitStatus != 0) throw new Exception(restartCommand.Error);
 			}
 
 			this.Log().Info("Update is done");
