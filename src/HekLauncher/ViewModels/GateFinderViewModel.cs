@@ -48,7 +48,7 @@ namespace HekLauncher.ViewModels
 			_itemsSource
 				.Connect()
 				.ObserveOn(RxApp.MainThreadScheduler)
-				.Bind(out _items, 25)
+				.Bind(out _items, BindingOptions.DefaultResetThreshold)
 				.Subscribe();
 
 			// After each scan the first found gate is selected, or null if none were found, which
