@@ -41,10 +41,9 @@ public partial class MainViewModel : ReactiveObject, IRoutableViewModel, IEnable
 
 		void OpenControlPage()
 		{
-			var value = GateFinder.SelectedItem!.Value;
 			// UseShellExecute lets the default browser open the URL; the control page is on port
 			// 5000.
-			Process.Start(new ProcessStartInfo($"http://{value.IpAddress}:5000") { UseShellExecute = true });
+			Process.Start(new ProcessStartInfo($"http://{GateFinder.SelectedItem!.Value.IpAddress}:5000") { UseShellExecute = true });
 		}
 	}
 
@@ -79,7 +78,7 @@ public partial class MainViewModel : ReactiveObject, IRoutableViewModel, IEnable
 	{
 		try
 		{
-			using var packageZip = System.IO.Compression.ZipFile.OpenRead(SelectedFile.FullName);
+			using var packageZip = ZipFile.OpenRead(SelectedFile.FullName);
 
 			// Find the root folder of the update package
 			string packageFolderRoot = string.Empty;
@@ -120,25 +119,25 @@ public partial class MainViewModel : ReactiveObject, IRoutableViewModel, IEnable
 					{
 						// Path relative to the package root, e.g. "pkg/bin/lib/a.dll" with root
 						// "pkg/bin/" gives "lib/a.dll".
-						string directory = entry.FullName.Substring(packageFolderRoot.Length);
+						string relativePath = entry.FullName.Substring(packageFolderRoot.Length);
 						if (entry.FullName == packageFolderRoot) continue; // We are at the package root dir, skip
 						// Zip directory entries end in "/"; a folder must be created before files
 						// are uploaded into it, which relies on the zip listing folders first.
 						if (entry.FullName.EndsWith("/")) // Create directory 
 						{
-							if (!sftpClient.Exists(directory))
+							if (!sftpClient.Exists(relativePath))
 							{
-								this.Log().Info("Creating folder {0}", directory);
-								sftpClient.CreateDirectory(directory);
+								this.Log().Info("Creating folder {0}", relativePath);
+								sftpClient.CreateDirectory(relativePath);
 							}
 						}
 						else // Copy file
 						{
-							this.Log().Info("Copying {0} to {1}", entry.FullName, directory);
+							this.Log().Info("Copying {0} to {1}", entry.FullName, relativePath);
 							// UploadFile overwrites existing files, so repeating an update
 							// replaces the previous version.
 							using var entryStream = entry.Open();
-							sftpClient.UploadFile(entryStream, directory);
+							sftpClient.UploadFile(entryStream, relativePath);
 						}
 					}
 				}
@@ -157,13 +156,13 @@ public partial class MainViewModel : ReactiveObject, IRoutableViewModel, IEnable
 			}
 
 			this.Log().Info("Update is done");
-			System.Windows.MessageBox.Show("Update is done", "Done", MessageBoxButton.OK, MessageBoxImage.Information);
+			MessageBox.Show("Update is done", "Done", MessageBoxButton.OK, MessageBoxImage.Information);
 		}
 		catch (Exception ex)
 		{
 			// Any failure, including a partial upload, is shown with its full exception text;
 			// files already copied stay in place.
-			System.Windows.MessageBox.Show(ex.ToString(), "Whoops", MessageBoxButton.OK, MessageBoxImage.Error);
+			MessageBox.Show(ex.ToString(), "Whoops", MessageBoxButton.OK, MessageBoxImage.Error);
 		}
 	}
 }
